@@ -49,7 +49,7 @@ namespace CyvoNex
             }
 
             // A copy is changed, never the vanilla floor piece itself.
-            GameObject functionalPrefab = UnityEngine.Object.Instantiate(buildSource);
+            GameObject functionalPrefab = PrefabManager.Instance.CreateClonedPrefab(tent.PieceId, buildSource);
             functionalPrefab.name = tent.PieceId;
             AttachVisual(functionalPrefab, visual);
             CustomPiece customPiece = new CustomPiece(functionalPrefab, fixReference: true, new PieceConfig

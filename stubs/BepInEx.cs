@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BepInEx
 {
-    [AttributeUsage(AttributeTargets.Class)]
     public sealed class BepInPlugin : Attribute
     {
         public BepInPlugin(string guid, string name, string version)
@@ -16,7 +15,6 @@ namespace BepInEx
         public string Name { get; }
     }
 
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public sealed class BepInDependency : Attribute
     {
         public BepInDependency(string guid)

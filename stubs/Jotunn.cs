@@ -36,7 +36,6 @@ namespace Jotunn.Entities
 {
     public sealed class CustomPiece
     {
-        // No game references are mocked here, so fixReference has nothing to fix.
         public CustomPiece(GameObject piecePrefab, bool fixReference, PieceConfig pieceConfig)
         {
             PiecePrefab = piecePrefab;
@@ -52,10 +51,20 @@ namespace Jotunn.Managers
 {
     public sealed class PrefabManager
     {
+        public static PrefabManager Instance { get; } = new PrefabManager();
+
         public static event Action OnVanillaPrefabsAvailable;
 
         // The host calls this once the game's prefabs are loaded.
         public static void InvokeOnVanillaPrefabsAvailable() => OnVanillaPrefabsAvailable?.Invoke();
+
+        // Kept out of the scene in Jotunn; the stand-in has no scene.
+        public GameObject CreateClonedPrefab(string name, GameObject prefab)
+        {
+            GameObject clone = prefab.Copy(null);
+            clone.name = name;
+            return clone;
+        }
 
         public static class Cache
         {

@@ -82,7 +82,6 @@ namespace UnityEngine
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
-            // Positions are not kept here, so worldPositionStays changes nothing.
             _parent?.Children.Remove(this);
             _parent = parent;
             parent?.Children.Add(this);
@@ -110,7 +109,7 @@ namespace UnityEngine
 
         public static AssetBundle LoadFromMemory(byte[] binary)
         {
-            // The stand-in's bundle is UTF-8 text, one "Type Name" line an asset; other lines are ignored.
+            // UTF-8 text, one "Type Name" line an asset; other lines are ignored.
             HashSet<string> assets = new HashSet<string>(Encoding.UTF8.GetString(binary)
                 .Split('\n')
                 .Select(line => line.Trim())
