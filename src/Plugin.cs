@@ -1,6 +1,5 @@
 using BepInEx;
 using BepInEx.Logging;
-using CyvoNex;
 using Jotunn.Managers;
 
 namespace CyvoNex
